@@ -59,7 +59,7 @@ namespace PST_RestorerLogic
             TargetpstStore = s.Stores.AddPSTStore(destPSTFile, Missing.Value, Missing.Value);
 
             //List stores
-            for (int i = 1; i < s.Stores.Count; i++)
+            for (int i = 1; i <= s.Stores.Count; i++)
             {
                 Console.WriteLine(s.Stores[i].Name);
             }
