@@ -16,9 +16,7 @@ namespace Redemption
 
     public class RDOSession
     {
-        RDOStores stores = new RDOStores();
-
-        public RDOStores Stores { get { return stores; } }
+        public RDOStores Stores { get; } = new RDOStores();
 
         //no profile is opened: the session simply runs
         public void Logon(object ProfileName, object Password, object ShowDialog, object NewSession, object ParentWindowHandle, object NoMailbox) { }
@@ -27,7 +25,7 @@ namespace Redemption
 
         public void Logoff()
         {
-            stores.list.Clear();
+            Stores.list.Clear();
         }
     }
 
