@@ -86,6 +86,22 @@ namespace PST_Restorer_Core.Tests
         }
 
         [Fact]
+        public void DamagedDataFileIsLoggedAndTheRestOfItsFolderRestored()
+        {
+            WriteData("backup/Inbox/Inbox.DK_ExchData", Mail("IPM.Contact"));
+            File.WriteAllText("backup/Inbox/Inbox_old.DK_ExchData", "damaged");
+            WriteSyncData("backup/Inbox", "Inbox");
+            WriteData("backup/Inbox/Projects/Projects.DK_ExchData", Mail("IPM.Task"));
+            WriteSyncData("backup/Inbox/Projects", "Projects");
+
+            RDOFolder inbox = Restore().Folders.Single();
+
+            Assert.Contains("Error Restoring : " + Path.GetFullPath("backup/Inbox/Inbox_old.DK_ExchData"), File.ReadAllText("PST_Restorer.txt"));
+            Assert.Equal(new[] { "IPM.Contact" }, Classes(inbox));
+            Assert.Equal(new[] { "IPM.Task" }, Classes(inbox.Folders.Single()));
+        }
+
+        [Fact]
         public void SecondDataFileOfAFolderLandsInTheExistingFolder()
         {
             WriteData("backup/Inbox/Inbox.DK_ExchData", Mail("IPM.Contact"));

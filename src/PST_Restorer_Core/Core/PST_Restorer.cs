@@ -83,87 +83,95 @@ namespace PST_RestorerLogic
                 //Import PST Files to new Folder
                 foreach (System.IO.FileInfo pst in srcDir.GetFiles("*" + this.pst_Ext))
                 {
-                    IRDOPstStore tmpDstpst = null;
-                    //open the pst file
-                    tmpDstpst = curSession.Stores.AddPSTStore(pst.FullName, Missing.Value, Missing.Value);
-
-
-                    //FolderName
-                    System.IO.FileInfo[] mapinDataFiles = srcDir.GetFiles("*.DK_ExchSyncData");
-
-                    FolderData fm = new FolderData(mapinDataFiles[0].FullName);
-                    fm.Desrialize();
-
-
-                    String dirName = fm.DataFullName;
-                    dirName = dirName.Substring(dirName.LastIndexOf('\\') + 1);
-
-                    //remove file ext
-                    dirName = dirName.Replace(".DK_ExchSyncData", "");
-
-                    //Create new folder on the destPST
                     try
                     {
-                        newDest = root.Folders.Add(dirName);
+                        IRDOPstStore tmpDstpst = null;
+                        //open the pst file
+                        tmpDstpst = curSession.Stores.AddPSTStore(pst.FullName, Missing.Value, Missing.Value);
+
+
+                        //FolderName
+                        System.IO.FileInfo[] mapinDataFiles = srcDir.GetFiles("*.DK_ExchSyncData");
+
+                        FolderData fm = new FolderData(mapinDataFiles[0].FullName);
+                        fm.Desrialize();
+
+
+                        String dirName = fm.DataFullName;
+                        dirName = dirName.Substring(dirName.LastIndexOf('\\') + 1);
+
+                        //remove file ext
+                        dirName = dirName.Replace(".DK_ExchSyncData", "");
+
+                        //Create new folder on the destPST
+                        try
+                        {
+                            newDest = root.Folders.Add(dirName);
+                        }
+                        catch (Exception exp)
+                        {
+                            WriteToLog("Error in adding new folder name, will try to get exisitng...");
+                            WriteToLog(exp.Message);
+
+                            //try to get the folder
+                            foreach (RDOFolder existFolder in root.Folders)
+                            {
+                                if (existFolder.Name == dirName)
+                                {
+                                    newDest = existFolder;
+                                    break;
+                                }
+                            }
+
+                            if (newDest == null)
+                            {
+                                throw new Exception("Error getting exising folder : " + dirName);
+                            }
+
+                        }
+
+
+                        //reading the destinition store
+                        for (int i = 1; i < tmpDstpst.IPMRootFolder.Items.Count + 1; i++)
+                        {
+                            RDOMail mail = tmpDstpst.IPMRootFolder.Items[i];
+
+                            //Handled CDO behavior of handling msgs with class IPM.Note, the attachment that we want to export is type 5
+                            if (mail.MessageClass.ToLower().Contains("note"))
+                            {
+                                for (int ii = 1; ii < mail.Attachments.Count + 1; ii++)
+                                {
+                                    RDOAttachment currentAttach = mail.Attachments[ii];
+
+                                    if (currentAttach.Type == rdoAttachmentType.rdoEmbeddeditem)
+                                    {
+                                        RDOMail embeddedMail = (RDOMail)currentAttach.EmbeddedMsg;
+                                        //copy embedded message
+                                        embeddedMail.CopyTo(newDest);
+                                    }
+                                }
+                                mail.MessageClass = "IPM.Appointment";
+                            }
+                            else
+                            {
+                                mail.CopyTo(newDest);
+                            }
+
+                        }
+
+                        //save
+                        this.TargetpstStore.Save();
+
+
+
+                        //remove pst
+                        tmpDstpst.Remove();
                     }
                     catch (Exception exp)
                     {
-                        WriteToLog("Error in adding new folder name, will try to get exisitng...");
+                        WriteToLog("Error Restoring : " + pst.FullName);
                         WriteToLog(exp.Message);
-
-                        //try to get the folder
-                        foreach (RDOFolder existFolder in root.Folders)
-                        {
-                            if (existFolder.Name == dirName)
-                            {
-                                newDest = existFolder;
-                                break;
-                            }
-                        }
-
-                        if (newDest == null)
-                        {
-                            throw new Exception("Error getting exising folder : " + dirName);
-                        }
-
                     }
-
-
-                    //reading the destinition store
-                    for (int i = 1; i < tmpDstpst.IPMRootFolder.Items.Count + 1; i++)
-                    {
-                        RDOMail mail = tmpDstpst.IPMRootFolder.Items[i];
-
-                        //Handled CDO behavior of handling msgs with class IPM.Note, the attachment that we want to export is type 5
-                        if (mail.MessageClass.ToLower().Contains("note"))
-                        {
-                            for (int ii = 1; ii < mail.Attachments.Count + 1; ii++)
-                            {
-                                RDOAttachment currentAttach = mail.Attachments[ii];
-
-                                if (currentAttach.Type == rdoAttachmentType.rdoEmbeddeditem)
-                                {
-                                    RDOMail embeddedMail = (RDOMail)currentAttach.EmbeddedMsg;
-                                    //copy embedded message
-                                    embeddedMail.CopyTo(newDest);
-                                }
-                            }
-                            mail.MessageClass = "IPM.Appointment";
-                        }
-                        else
-                        {
-                            mail.CopyTo(newDest);
-                        }
-
-                    }
-
-                    //save
-                    this.TargetpstStore.Save();
-
-
-
-                    //remove pst
-                    tmpDstpst.Remove();
                 }
 
 
