@@ -12,7 +12,7 @@ namespace PST_RestorerLogic
 {
     public class PST_Restorer
     {
-        bool ClearDeletedMessaged = false;
+        bool ClearDeletedMessages = false;
         IRDOPstStore TargetpstStore;
         string destPSTFile = "Recovered.pst";
 
@@ -23,7 +23,7 @@ namespace PST_RestorerLogic
         public PST_Restorer(string SourcePath, bool clearDeletedMsgs)
         {
             sourcePath = SourcePath;
-            this.ClearDeletedMessaged = clearDeletedMsgs;
+            this.ClearDeletedMessages = clearDeletedMsgs;
         }
 
         public void RestorePST()
@@ -85,15 +85,15 @@ namespace PST_RestorerLogic
                 {
                     try
                     {
-                        IRDOPstStore tmpDstpst = null;
+                        IRDOPstStore tmpSrcPst = null;
                         //open the pst file
-                        tmpDstpst = curSession.Stores.AddPSTStore(pst.FullName, Missing.Value, Missing.Value);
+                        tmpSrcPst = curSession.Stores.AddPSTStore(pst.FullName, Missing.Value, Missing.Value);
 
 
                         //FolderName
-                        System.IO.FileInfo[] mapinDataFiles = srcDir.GetFiles("*.DK_ExchSyncData");
+                        System.IO.FileInfo[] syncDataFiles = srcDir.GetFiles("*.DK_ExchSyncData");
 
-                        FolderData fm = new FolderData(mapinDataFiles[0].FullName);
+                        FolderData fm = new FolderData(syncDataFiles[0].FullName);
                         fm.Desrialize();
 
 
@@ -131,10 +131,10 @@ namespace PST_RestorerLogic
                         }
 
 
-                        //reading the destinition store
-                        for (int i = 1; i < tmpDstpst.IPMRootFolder.Items.Count + 1; i++)
+                        //reading the source store
+                        for (int i = 1; i < tmpSrcPst.IPMRootFolder.Items.Count + 1; i++)
                         {
-                            RDOMail mail = tmpDstpst.IPMRootFolder.Items[i];
+                            RDOMail mail = tmpSrcPst.IPMRootFolder.Items[i];
 
                             //Handled CDO behavior of handling msgs with class IPM.Note, the attachment that we want to export is type 5
                             if (mail.MessageClass.ToLower().Contains("note"))
@@ -165,7 +165,7 @@ namespace PST_RestorerLogic
 
 
                         //remove pst
-                        tmpDstpst.Remove();
+                        tmpSrcPst.Remove();
                     }
                     catch (Exception exp)
                     {
