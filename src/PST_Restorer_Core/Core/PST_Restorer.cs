@@ -145,7 +145,7 @@ namespace PST_RestorerLogic
 
                                     if (currentAttach.Type == rdoAttachmentType.rdoEmbeddeditem)
                                     {
-                                        RDOMail embeddedMail = (RDOMail)currentAttach.EmbeddedMsg;
+                                        RDOMail embeddedMail = currentAttach.EmbeddedMsg;
                                         //copy embedded message
                                         embeddedMail.CopyTo(newDest);
                                     }
