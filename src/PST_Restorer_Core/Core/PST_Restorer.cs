@@ -51,7 +51,7 @@ namespace PST_RestorerLogic
             //end logon
 
 
-            //delete destination pst file if found (overwrite silintir)
+            //delete destination pst file if found (overwrite silently)
             //add the destination file for export PST target
             if (System.IO.File.Exists(destPSTFile))
                 System.IO.File.Delete(destPSTFile);
