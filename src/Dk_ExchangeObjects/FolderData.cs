@@ -18,7 +18,7 @@ namespace Dk_ExchangeObjects.Dk_ExchangeObjects
             dataFilePath = DataFilePath;
         }
 
-        public void Desrialize()
+        public void Deserialize()
         {
             using (StreamReader sr = new StreamReader(dataFilePath))
             {

@@ -94,7 +94,7 @@ namespace PST_RestorerLogic
                         System.IO.FileInfo[] syncDataFiles = srcDir.GetFiles("*.DK_ExchSyncData");
 
                         FolderData fm = new FolderData(syncDataFiles[0].FullName);
-                        fm.Desrialize();
+                        fm.Deserialize();
 
 
                         String dirName = fm.DataFullName;
